@@ -6,7 +6,7 @@ namespace VelraVio.Deckstrings.Tests
 {
     public class DeckstringsConfigTests : IDisposable
     {
-        private readonly string _appData = TestAppData.Move();
+        private readonly string _appData = TestSupport.MoveAppData();
 
         public void Dispose() => Directory.Delete(_appData, true);
 
