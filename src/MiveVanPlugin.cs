@@ -57,6 +57,7 @@ namespace VelraVio.Deckstrings
                 _config = DeckstringsConfig.LoadOrCreate();
                 _client = new DeckstringsClient();
                 _lastPushedDeckstring = null;
+                _unloaded = false;
 
                 if (string.IsNullOrWhiteSpace(_config.Token))
                 {
@@ -221,8 +222,9 @@ namespace VelraVio.Deckstrings
                 }
 
                 // Compared with the last pushed string, not the last attempt, so several events in
-                // a row for one deck send only once after it has succeeded.
-                if (string.Equals(payload.Deckstring, _lastPushedDeckstring, StringComparison.Ordinal))
+                // a row for one deck send only once after it has succeeded. The name is part of it
+                // because the deckstring does not hold it, so a rename is still pushed.
+                if (string.Equals(payload.Deckstring + "\n" + payload.Name, _lastPushedDeckstring, StringComparison.Ordinal))
                 {
                     Log.Info("[MiveVan] Deck unchanged (" + reason + "); skipping push.");
                     return true;
@@ -233,7 +235,7 @@ namespace VelraVio.Deckstrings
                 // _lastPushedDeckstring without a lock.
                 _client.PushAsync(_config.IngestUrl, _config.Token, payload, () =>
                 {
-                    _lastPushedDeckstring = payload.Deckstring;
+                    _lastPushedDeckstring = payload.Deckstring + "\n" + payload.Name;
                 });
                 return true;
             }
