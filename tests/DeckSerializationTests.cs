@@ -18,15 +18,16 @@ namespace VelraVio.Deckstrings.Tests
                     new Card { DbfId = 1, Count = 1 },
                     new Card { DbfId = 1, Count = 1 },
                     new Card { DbfId = 300, Count = 0 },
+                    new Card { DbfId = 40, Count = 1 },
                     new Card { DbfId = 0, Count = 3, Data = new HearthDb.Card { DbfId = 5 } },
                 },
             };
 
             var payload = DeckSerialization.BuildPayload(deck);
 
-            // 00, version 01, FT_STANDARD 02, one hero: 637 = FD 04; one single: 300 = AC 02;
-            // one double: 01; one with n copies: 05 x 03.
-            Assert.Equal("AAECAf0EAawCAQEBBQM=", payload.Deckstring);
+            // 00, version 01, FT_STANDARD 02, one hero: 637 = FD 04; two singles in order: 40 = 28,
+            // 300 = AC 02; one double: 01; one with n copies: 05 x 03.
+            Assert.Equal("AAECAf0EAiisAgEBAQUD", payload.Deckstring);
             Assert.Equal("Tempo Mage", payload.Name);
             Assert.Equal("Mage", payload.HeroClass);
             Assert.Equal("Standard", payload.Format);
