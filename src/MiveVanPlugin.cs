@@ -224,7 +224,8 @@ namespace VelraVio.Deckstrings
                 // Compared with the last pushed string, not the last attempt, so several events in
                 // a row for one deck send only once after it has succeeded. The name is part of it
                 // because the deckstring does not hold it, so a rename is still pushed.
-                if (string.Equals(payload.Deckstring + "\n" + payload.Name, _lastPushedDeckstring, StringComparison.Ordinal))
+                var pushed = payload.Deckstring + "\n" + payload.Name;
+                if (string.Equals(pushed, _lastPushedDeckstring, StringComparison.Ordinal))
                 {
                     Log.Info("[MiveVan] Deck unchanged (" + reason + "); skipping push.");
                     return true;
@@ -235,7 +236,7 @@ namespace VelraVio.Deckstrings
                 // _lastPushedDeckstring without a lock.
                 _client.PushAsync(_config.IngestUrl, _config.Token, payload, () =>
                 {
-                    _lastPushedDeckstring = payload.Deckstring + "\n" + payload.Name;
+                    _lastPushedDeckstring = pushed;
                 });
                 return true;
             }
