@@ -64,17 +64,17 @@ namespace VelraVio.Deckstrings
                             return;
                         }
 
-                        var body2 = await SafeReadBody(response).ConfigureAwait(false);
+                        var responseBody = await SafeReadBody(response).ConfigureAwait(false);
                         switch (statusCode)
                         {
                             case 400:
-                                Log.Error($"[MiveVan] 400 Bad Request — server rejected the payload. {body2}");
+                                Log.Error($"[MiveVan] 400 Bad Request — server rejected the payload. {responseBody}");
                                 break;
                             case 401:
-                                Log.Error($"[MiveVan] 401 Unauthorized — check your ingest token in the config file. {body2}");
+                                Log.Error($"[MiveVan] 401 Unauthorized — check your ingest token in the config file. {responseBody}");
                                 break;
                             default:
-                                Log.Error($"{Tag} Unexpected HTTP {statusCode}. {body2}");
+                                Log.Error($"{Tag} Unexpected HTTP {statusCode}. {responseBody}");
                                 break;
                         }
                     }
