@@ -24,7 +24,7 @@ namespace VelraVio.Deckstrings
         /// Set only from the client's success callback, so a failed or timed-out push leaves it
         /// unchanged and the same deck is sent again next time.
         /// </summary>
-        private string _lastPushedDeckstring;
+        private string _lastPushedKey;
         /// <summary>
         /// Key of the active deck as last seen by the OnUpdate poll; empty string stands for no
         /// active deck, so a later first deck counts as a change.
@@ -56,7 +56,7 @@ namespace VelraVio.Deckstrings
             {
                 _config = DeckstringsConfig.LoadOrCreate();
                 _client = new DeckstringsClient();
-                _lastPushedDeckstring = null;
+                _lastPushedKey = null;
                 _unloaded = false;
 
                 if (string.IsNullOrWhiteSpace(_config.Token))
@@ -224,8 +224,8 @@ namespace VelraVio.Deckstrings
                 // Compared with the last pushed string, not the last attempt, so several events in
                 // a row for one deck send only once after it has succeeded. The name is part of it
                 // because the deckstring does not hold it, so a rename is still pushed.
-                var pushed = payload.Deckstring + "\n" + payload.Name;
-                if (string.Equals(pushed, _lastPushedDeckstring, StringComparison.Ordinal))
+                var pushedKey = payload.Deckstring + "\n" + payload.Name;
+                if (string.Equals(pushedKey, _lastPushedKey, StringComparison.Ordinal))
                 {
                     Log.Info("[MiveVan] Deck unchanged (" + reason + "); skipping push.");
                     return true;
@@ -233,10 +233,10 @@ namespace VelraVio.Deckstrings
 
                 Log.Info("[MiveVan] Pushing deck \"" + payload.Name + "\" (" + payload.HeroClass + "/" + payload.Format + ") — " + reason + ".");
                 // Returns at once; the success callback runs later on another thread and writes
-                // _lastPushedDeckstring without a lock.
+                // _lastPushedKey without a lock.
                 _client.PushAsync(_config.IngestUrl, _config.Token, payload, () =>
                 {
-                    _lastPushedDeckstring = pushed;
+                    _lastPushedKey = pushedKey;
                 });
                 return true;
             }
