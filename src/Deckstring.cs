@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Hearthstone_Deck_Tracker.Hearthstone;
-using Newtonsoft.Json;
 
 namespace VelraVio.Deckstrings
 {
@@ -110,8 +109,8 @@ namespace VelraVio.Deckstrings
         {
             if (!string.IsNullOrWhiteSpace(deck.Class))
             {
-                var classId = HeroDbfIdForClass(deck.Class);
-                if (classId > 0) return classId;
+                var heroDbfId = HeroDbfIdForClass(deck.Class);
+                if (heroDbfId > 0) return heroDbfId;
             }
 
             return 0;
