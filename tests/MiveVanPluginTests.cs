@@ -10,7 +10,7 @@ using Xunit;
 
 namespace VelraVio.Deckstrings.Tests
 {
-    /// <summary>The plug-in's jobs as the HDT stand-in drives them, pushing to the ingest server stand-in.</summary>
+    /// <summary>The plug-in as the HDT stand-in drives it, pushing to the ingest server stand-in.</summary>
     public class MiveVanPluginTests : IDisposable
     {
         private readonly string _appData = TestSupport.MoveAppData();
